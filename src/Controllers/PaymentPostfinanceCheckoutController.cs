@@ -23,7 +23,7 @@ using System.Security.Cryptography;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
-using PostFinanceCheckout.Services;
+using PostFinanceCheckout.Service;
 using PostFinanceCheckout.Model;
 using Microsoft.AspNetCore.Mvc.Controllers;
 
