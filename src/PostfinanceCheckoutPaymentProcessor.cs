@@ -166,12 +166,12 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
 
             Address orderAddress = await _addressService.GetAddressByIdAsync((int)postProcessPaymentRequest.Order.BillingAddressId);
             PostFinanceCheckout.Model.AddressCreate billingAddress = new PostFinanceCheckout.Model.AddressCreate();
-            billingAddress.GivenName = prefix + orderAddress?.LastName;
-            billingAddress.FamilyName = prefix + orderAddress?.FirstName;
+            billingAddress.GivenName = prefix + orderAddress?.FirstName;
+            billingAddress.FamilyName = prefix + orderAddress?.LastName;
             Customer customer = await _customerService.GetCustomerByEmailAsync(orderAddress?.Email);
             if (customer != null)
             {
-                string gender = await _genericAttributeService.GetAttributeAsync<string>(customer, customer?.Gender);
+                string gender = customer.Gender;
                 if (gender == "M")
                 {
                     billingAddress.Gender = PostFinanceCheckout.Model.Gender.MALE;

@@ -210,7 +210,7 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
         var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var settings = await _settingService.LoadSettingAsync<PostfinanceCheckoutPaymentSettings>(storeScope);
 
-        if (CalculateSha1(orderId.ToString() + "MERCHANT_REFERENCE_SALT_PLACEHOLDER" + settings.SpaceID.ToString() + _storeUrl,System.Text.Encoding.Default) == MerchantReference)
+        if (CalculateSha1(orderId.ToString() + "renteno" + settings.SpaceID.ToString() + _storeUrl,System.Text.Encoding.Default) == MerchantReference)
         {
             var order = await _orderService.GetOrderByIdAsync(orderId);
             await _orderProcessingService.MarkOrderAsPaidAsync(order);

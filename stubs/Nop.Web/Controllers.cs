@@ -1,7 +1,13 @@
 // Stand-in for the nopCommerce web host's storefront and admin pages around the plugin: home page with the
-// sign-in stand-in (e-mail only), the admin's plugin list, install, uninstall and store scope, and the order pages.
+// sign-in stand-in (e-mail only), the admin's plugin list, install, uninstall and store scope, the checkout, and the order
+// pages with the payment retry.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Payments;
+using Nop.Data;
 using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Orders;
@@ -71,13 +77,93 @@ public class AdminController : Controller
     }
 }
 
-public class OrderController : Controller
+public class CheckoutController : Controller
 {
+    /// <summary>
+    /// The store's tax rate in percent, included in the product prices
+    /// </summary>
+    public const decimal TaxRate = 8.1m;
+
+    private readonly IReadOnlyList<PluginDescriptor> _plugins;
+    private readonly IWorkContext _workContext;
     private readonly IOrderService _orderService;
 
-    public OrderController(IOrderService orderService)
+    public CheckoutController(IReadOnlyList<PluginDescriptor> plugins, IWorkContext workContext, IOrderService orderService)
     {
+        _plugins = plugins;
+        _workContext = workContext;
         _orderService = orderService;
+    }
+
+    private IEnumerable<(PluginDescriptor Plugin, IPaymentMethod Method)> GetPaymentMethods() => _plugins.Where(p => p.Installed)
+        .Select(p => (p, (IPaymentMethod)HttpContext.RequestServices.GetRequiredService(p.PluginType)));
+
+    /// <summary>
+    /// The checkout page: item quantities (one of each product to begin with), billing address and payment methods
+    /// </summary>
+    [HttpGet("checkout")]
+    public async Task<IActionResult> Index([FromServices] Repository<Product> products)
+    {
+        var cart = products.Table.Select(p => new ShoppingCartItem { ProductId = p.Id, Quantity = 1 }).ToList();
+        var paymentMethods = new List<(PluginDescriptor, string, decimal, Type)>();
+        foreach (var (plugin, method) in GetPaymentMethods())
+            if (!await method.HidePaymentMethodAsync(cart))
+                paymentMethods.Add((plugin, await method.GetPaymentMethodDescriptionAsync(), await method.GetAdditionalHandlingFeeAsync(cart), method.GetPublicViewComponent()));
+        return View((await _workContext.GetCurrentCustomerAsync(), paymentMethods));
+    }
+
+    /// <summary>
+    /// Places the order and has the payment method process it
+    /// </summary>
+    [HttpPost("checkout/confirm")]
+    public async Task<IActionResult> Confirm(IFormCollection form, [FromServices] Repository<Product> products, [FromServices] Repository<Address> addresses,
+        [FromServices] Repository<Order> orders, [FromServices] Repository<OrderItem> orderItems, [FromServices] IStoreContext storeContext)
+    {
+        var method = GetPaymentMethods().FirstOrDefault(m => m.Plugin.SystemName == form["paymentmethod"]).Method;
+        var cart = products.Table.Select(p => new ShoppingCartItem { ProductId = p.Id, Quantity = int.TryParse(form[$"quantity{p.Id}"], out var q) ? q : 0 })
+            .Where(item => item.Quantity > 0).ToList();
+        if (method == null || cart.Count == 0 || await method.HidePaymentMethodAsync(cart))
+            return BadRequest("Choose items and a payment method.");
+        var warnings = await method.ValidatePaymentFormAsync(form);
+        var result = warnings.Count == 0 ? await method.ProcessPaymentAsync(await method.GetPaymentInfoAsync(form)) : null;
+        if (result?.Success != true)
+            return BadRequest(string.Join("\n", result?.Errors ?? warnings));
+
+        var address = new Address
+        {
+            FirstName = form["FirstName"], LastName = form["LastName"], Email = form["Email"], Company = form["Company"], City = form["City"],
+            ZipPostalCode = form["ZipPostalCode"], PhoneNumber = form["PhoneNumber"], CountryId = int.TryParse(form["CountryId"], out var countryId) ? countryId : null
+        };
+        addresses.Insert(address);
+        var total = cart.Sum(item => products.GetById(item.ProductId).Price * item.Quantity);
+        var order = new Order
+        {
+            StoreId = (await storeContext.GetCurrentStoreAsync()).Id, CustomerId = (await _workContext.GetCurrentCustomerAsync()).Id, BillingAddressId = address.Id,
+            TaxRates = FormattableString.Invariant($"{TaxRate}:{Math.Round(total - total / (1 + TaxRate / 100), 2)};"),
+            PaymentStatus = result.NewPaymentStatus, CreatedOnUtc = DateTime.UtcNow
+        };
+        orders.Insert(order);
+        foreach (var item in cart)
+            orderItems.Insert(new OrderItem { OrderId = order.Id, ProductId = item.ProductId, Quantity = item.Quantity, PriceInclTax = products.GetById(item.ProductId).Price * item.Quantity });
+        return await PostProcessPaymentAsync(method, order, "CheckoutCompleted");
+    }
+
+    /// <summary>
+    /// Lets the payment method send the shopper on; where it does not, shows the order
+    /// </summary>
+    private async Task<IActionResult> PostProcessPaymentAsync(IPaymentMethod method, Order order, string routeName)
+    {
+        await method.PostProcessPaymentAsync(new PostProcessPaymentRequest { Order = order });
+        return Response.StatusCode == StatusCodes.Status302Found ? new EmptyResult() : RedirectToRoute(routeName, new { orderId = order.Id });
+    }
+
+    /// <summary>
+    /// The payment method that can pay the order again, if it is unpaid and the method allows it
+    /// </summary>
+    private async Task<IPaymentMethod> GetRetryMethodAsync(Order order)
+    {
+        var method = GetPaymentMethods().FirstOrDefault().Method;
+        return order.PaymentStatus == PaymentStatus.Pending && method != null && await method.CanRePostProcessPaymentAsync(order) ? method : null;
     }
 
     [HttpGet("checkout/completed/{orderId:int}", Name = "CheckoutCompleted")]
@@ -87,6 +173,16 @@ public class OrderController : Controller
     public async Task<IActionResult> Details(int orderId)
     {
         var order = await _orderService.GetOrderByIdAsync(orderId);
-        return order == null ? NotFound() : View("Order", order);
+        return order == null ? NotFound() : View("Order", (order, await GetRetryMethodAsync(order) != null));
+    }
+
+    [HttpPost("orderdetails/{orderId:int}/repostpayment")]
+    public async Task<IActionResult> RePostPayment(int orderId)
+    {
+        var order = await _orderService.GetOrderByIdAsync(orderId);
+        if (order == null)
+            return NotFound();
+        var method = await GetRetryMethodAsync(order);
+        return method == null ? RedirectToRoute("OrderDetails", new { orderId }) : await PostProcessPaymentAsync(method, order, "OrderDetails");
     }
 }
