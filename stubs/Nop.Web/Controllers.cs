@@ -135,7 +135,8 @@ public class CheckoutController : Controller
             ZipPostalCode = form["ZipPostalCode"], PhoneNumber = form["PhoneNumber"], CountryId = int.TryParse(form["CountryId"], out var countryId) ? countryId : null
         };
         addresses.Insert(address);
-        var total = cart.Sum(item => products.GetById(item.ProductId).Price * item.Quantity);
+        var items = cart.Select(item => new OrderItem { ProductId = item.ProductId, Quantity = item.Quantity, PriceInclTax = products.GetById(item.ProductId).Price * item.Quantity }).ToList();
+        var total = items.Sum(item => item.PriceInclTax);
         var order = new Order
         {
             StoreId = (await storeContext.GetCurrentStoreAsync()).Id, CustomerId = (await _workContext.GetCurrentCustomerAsync()).Id, BillingAddressId = address.Id,
@@ -143,8 +144,11 @@ public class CheckoutController : Controller
             PaymentStatus = result.NewPaymentStatus, CreatedOnUtc = DateTime.UtcNow
         };
         orders.Insert(order);
-        foreach (var item in cart)
-            orderItems.Insert(new OrderItem { OrderId = order.Id, ProductId = item.ProductId, Quantity = item.Quantity, PriceInclTax = products.GetById(item.ProductId).Price * item.Quantity });
+        foreach (var item in items)
+        {
+            item.OrderId = order.Id;
+            orderItems.Insert(item);
+        }
         return await PostProcessPaymentAsync(method, order, "CheckoutCompleted");
     }
 
