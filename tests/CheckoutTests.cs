@@ -96,8 +96,8 @@ public class CheckoutTests
         using var shop = new Shop();
         var page = await (await PaymentServer.Client.GetAsync(await ConfirmAsync(await ReadyAsync(shop)))).Content.ReadAsStringAsync();
 
-        Assert.Matches("Swiss chocolate</td><td>CHOC-100</td><td>2</td><td>25.00</td><td>8.1</td>", page);
-        Assert.Matches("Mountain cheese</td><td>CHEESE-200</td><td>1</td><td>24.90</td><td>8.1</td>", page);
+        Assert.Matches("Swiss chocolate</td><td>CHOC-100</td><td>2</td><td>25.00</td><td>2.6</td>", page);
+        Assert.Matches("Mountain cheese</td><td>CHEESE-200</td><td>1</td><td>24.90</td><td>2.6</td>", page);
         Assert.Matches("Given name: [^<]*Anna</p>\\s*<p>Family name: [^<]*Muster</p>\\s*<p>Gender: FEMALE</p>\\s*<p>Country: CH</p>", page);
     }
 

@@ -80,9 +80,9 @@ public class AdminController : Controller
 public class CheckoutController : Controller
 {
     /// <summary>
-    /// The store's tax rate in percent, included in the product prices
+    /// The store's flat shipping rate, tax included
     /// </summary>
-    public const decimal TaxRate = 8.1m;
+    public const decimal ShippingRate = 7.00m;
 
     private readonly IReadOnlyList<PluginDescriptor> _plugins;
     private readonly IWorkContext _workContext;
@@ -135,16 +135,22 @@ public class CheckoutController : Controller
             ZipPostalCode = form["ZipPostalCode"], PhoneNumber = form["PhoneNumber"], CountryId = int.TryParse(form["CountryId"], out var countryId) ? countryId : null
         };
         addresses.Insert(address);
-        var items = cart.Select(item => new OrderItem { ProductId = item.ProductId, Quantity = item.Quantity, PriceInclTax = products.GetById(item.ProductId).Price * item.Quantity }).ToList();
-        var total = items.Sum(item => item.PriceInclTax);
+        var items = cart.Select(item => (Product: products.GetById(item.ProductId), Item: new OrderItem { ProductId = item.ProductId, Quantity = item.Quantity })).ToList();
+        foreach (var (product, item) in items)
+        {
+            item.PriceInclTax = product.Price * item.Quantity;
+            item.PriceExclTax = Math.Round(item.PriceInclTax / (1 + product.TaxRate / 100), 2);
+        }
         var order = new Order
         {
             StoreId = (await storeContext.GetCurrentStoreAsync()).Id, CustomerId = (await _workContext.GetCurrentCustomerAsync()).Id, BillingAddressId = address.Id,
-            TaxRates = FormattableString.Invariant($"{TaxRate}:{Math.Round(total - total / (1 + TaxRate / 100), 2)};"),
+            TaxRates = string.Concat(items.GroupBy(line => line.Product.TaxRate).Select(rate =>
+                FormattableString.Invariant($"{rate.Key}:{rate.Sum(line => line.Item.PriceInclTax - line.Item.PriceExclTax)};"))),
+            OrderShippingInclTax = ShippingRate, OrderTotal = items.Sum(line => line.Item.PriceInclTax) + ShippingRate,
             PaymentStatus = result.NewPaymentStatus, CreatedOnUtc = DateTime.UtcNow
         };
         orders.Insert(order);
-        foreach (var item in items)
+        foreach (var (_, item) in items)
         {
             item.OrderId = order.Id;
             orderItems.Insert(item);

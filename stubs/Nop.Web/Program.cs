@@ -133,8 +133,9 @@ public class Program
         Insert(new Language { LanguageCulture = "de-CH" });
         Insert(new Country { Name = "Switzerland", TwoLetterIsoCode = "CH" }, new Country { Name = "Germany", TwoLetterIsoCode = "DE" },
             new Country { Name = "Austria", TwoLetterIsoCode = "AT" });
-        Insert(new Product { Name = "Swiss chocolate", Sku = "CHOC-100", Price = 12.50m }, new Product { Name = "Mountain cheese", Sku = "CHEESE-200", Price = 24.90m },
-            new Product { Name = "Pocket knife", Sku = "KNIFE-300", Price = 59.00m });
+        Insert(new Product { Name = "Swiss chocolate", Sku = "CHOC-100", Price = 12.50m, TaxRate = 2.6m },
+            new Product { Name = "Mountain cheese", Sku = "CHEESE-200", Price = 24.90m, TaxRate = 2.6m },
+            new Product { Name = "Pocket knife", Sku = "KNIFE-300", Price = 59.00m, TaxRate = 8.1m });
         Insert(new Customer { CustomerGuid = Guid.NewGuid(), Email = "admin@example.com", IsAdmin = true },
             new Customer { CustomerGuid = Guid.NewGuid(), Email = "shopper@example.com", Gender = "F" });
         provider.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>

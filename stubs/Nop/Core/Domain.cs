@@ -39,6 +39,11 @@ namespace Nop.Core.Domain.Catalog
         /// Price including tax
         /// </summary>
         public decimal Price { get; set; }
+
+        /// <summary>
+        /// Tax rate in percent, included in the price; stands in for the rate of the product's tax category
+        /// </summary>
+        public decimal TaxRate { get; set; }
     }
 }
 
@@ -135,6 +140,8 @@ namespace Nop.Core.Domain.Orders
         /// "rate:amount;" pairs
         /// </summary>
         public string TaxRates { get; set; }
+        public decimal OrderShippingInclTax { get; set; }
+        public decimal OrderTotal { get; set; }
         public Payments.PaymentStatus PaymentStatus { get; set; }
         public DateTime? PaidDateUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }
@@ -150,6 +157,11 @@ namespace Nop.Core.Domain.Orders
         /// Price of the whole line including tax
         /// </summary>
         public decimal PriceInclTax { get; set; }
+
+        /// <summary>
+        /// Price of the whole line excluding tax
+        /// </summary>
+        public decimal PriceExclTax { get; set; }
     }
 
     public class ShoppingCartItem : BaseEntity
