@@ -37,6 +37,11 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
     {
         #region Fields
 
+        /// <summary>
+        /// The generic attribute of an order that keeps the id of its PostFinance Checkout transaction
+        /// </summary>
+        public const string TransactionIdAttribute = "PostfinanceCheckoutTransactionId";
+
         private readonly CurrencySettings _currencySettings;
         private readonly ICheckoutAttributeParser _checkoutAttributeParser;
         private readonly ICurrencyService _currencyService;
@@ -242,6 +247,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             try
             {
                 transaction = transactionService.CreateWithHttpInfo(SpaceId, transactionCreate);
+                await _genericAttributeService.SaveAttributeAsync(postProcessPaymentRequest.Order, TransactionIdAttribute, transaction.Data.Id);
                 PostFinanceCheckout.Service.TransactionPaymentPageService transactionPaymentPageService = new PostFinanceCheckout.Service.TransactionPaymentPageService(configuration);
                 String paymentPageUrl = null;
 

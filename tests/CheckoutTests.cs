@@ -1,4 +1,6 @@
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -101,11 +103,19 @@ public class CheckoutTests
         Assert.Matches("Given name: [^<]*Anna</p>\\s*<p>Family name: [^<]*Muster</p>\\s*<p>Gender: FEMALE</p>\\s*<p>Country: CH</p>", page);
     }
 
-    [Fact]
-    public async Task PayingMarksTheOrderPaid()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task PayingMarksTheOrderPaid(bool spaceOfTheStore)
     {
         using var shop = new Shop();
         var shopper = await ReadyAsync(shop);
+        if (spaceOfTheStore)
+        {
+            var admin = await shop.SignInAsync("admin@example.com");
+            await Shop.PostAsync(admin, "/Admin/StoreScope", new() { ["storeId"] = "1" });
+            await Shop.PostAsync(admin, Shop.ConfigurePage, new(Shop.ConfigurationForm()) { ["SpaceID"] = "999", ["SpaceID_OverrideForStore"] = "true" });
+        }
 
         var orderPage = await ChooseAsync(shopper, await ConfirmAsync(shopper), "pay");
 
@@ -113,14 +123,18 @@ public class CheckoutTests
         Assert.Equal("Paid", await PaymentStatusAsync(shopper, orderPage));
     }
 
-    [Fact]
-    public async Task WrongMerchantReferenceLeavesTheOrderUnpaid()
+    [Theory]
+    [InlineData("0123456789ABCDEF")]
+    [InlineData(null)]
+    public async Task WrongMerchantReferenceOrUnpaidTransactionLeavesTheOrderUnpaid(string merchantReference)
     {
         using var shop = new Shop();
         var shopper = await ReadyAsync(shop);
         await ConfirmAsync(shopper);
+        //null: the order's own merchant reference, which anybody can make from the order id and the shop's values
+        merchantReference ??= Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes("1renteno12345http://localhost")));
 
-        var response = await shopper.GetAsync("/Plugins/PaymentPostfinanceCheckout/PostfinanceCheckoutReturn?orderId=1&mr=0123456789ABCDEF");
+        var response = await shopper.GetAsync("/Plugins/PaymentPostfinanceCheckout/PostfinanceCheckoutReturn?orderId=1&mr=" + merchantReference);
 
         Assert.Equal("Pending", await PaymentStatusAsync(shopper, response.Headers.Location.ToString()));
     }

@@ -44,6 +44,8 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
     private readonly IStoreContext _storeContext;
     private readonly INotificationService _notificationService;
     private readonly IWebHelper _webHelper;
+    private readonly IGenericAttributeService _genericAttributeService;
+    private readonly ILogger _logger;
     private readonly string _storeUrl;
 
 
@@ -77,6 +79,8 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
         _storeContext = storeContext;
         _notificationService = notificationService;
         _webHelper = webHelper;
+        _genericAttributeService = genericAttributeService;
+        _logger = logger;
         _storeUrl = _webHelper.GetStoreLocation();
         _storeUrl = _storeUrl.TrimEnd('/');
     }
@@ -207,13 +211,24 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
     {
         int orderId = int.Parse(_webHelper.QueryString<string>("orderID"));
         string MerchantReference = _webHelper.QueryString<string>("mr");
-        var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
+        var storeScope = (await _storeContext.GetCurrentStoreAsync()).Id;
         var settings = await _settingService.LoadSettingAsync<PostfinanceCheckoutPaymentSettings>(storeScope);
 
         if (CalculateSha1(orderId.ToString() + "renteno" + settings.SpaceID.ToString() + _storeUrl,System.Text.Encoding.Default) == MerchantReference)
         {
             var order = await _orderService.GetOrderByIdAsync(orderId);
-            await _orderProcessingService.MarkOrderAsPaidAsync(order);
+            try
+            {
+                //the order is paid only when PostFinance Checkout says that its transaction is
+                var transaction = new TransactionService(new PostFinanceCheckout.Client.Configuration(settings.ApplicationUserID, settings.AuthenticationKey))
+                    .Read(settings.SpaceID, await _genericAttributeService.GetAttributeAsync<long?>(order, PostfinanceCheckoutPaymentProcessor.TransactionIdAttribute));
+                if (transaction.State is TransactionState.AUTHORIZED or TransactionState.COMPLETED or TransactionState.FULFILL)
+                    await _orderProcessingService.MarkOrderAsPaidAsync(order);
+            }
+            catch (PostFinanceCheckout.Client.ApiException e)
+            {
+                await _logger.ErrorAsync("Error calling Postfinance Checkout: " + e.Message);
+            }
         }
         return RedirectToRoute("CheckoutCompleted", new {orderId = orderId});
     }

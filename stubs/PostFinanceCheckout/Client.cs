@@ -112,6 +112,12 @@ namespace PostFinanceCheckout.Service
         /// </summary>
         public ApiResponse<Transaction> CreateWithHttpInfo(long? spaceId, TransactionCreate transaction) =>
             ApiClient.Call<Transaction>(_configuration, HttpMethod.Post, $"/transaction/create?spaceId={spaceId}", transaction);
+
+        /// <summary>
+        /// Reads a transaction of the space
+        /// </summary>
+        public Transaction Read(long? spaceId, long? id) =>
+            ApiClient.Call<Transaction>(_configuration, HttpMethod.Get, $"/transaction/read?spaceId={spaceId}&id={id}").Data;
     }
 
     public class TransactionPaymentPageService

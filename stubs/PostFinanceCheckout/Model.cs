@@ -1,4 +1,4 @@
-// Stand-in for the PostFinanceCheckout SDK's models (PostFinanceCheckout.Model): the members the plugin sets.
+// Stand-in for the PostFinanceCheckout SDK's models (PostFinanceCheckout.Model): the members the plugin sets and reads.
 namespace PostFinanceCheckout.Model
 {
     public enum Gender
@@ -10,6 +10,18 @@ namespace PostFinanceCheckout.Model
     public enum LineItemType
     {
         PRODUCT
+    }
+
+    /// <summary>
+    /// The states that the service stand-in gives and the plugin reads
+    /// </summary>
+    public enum TransactionState
+    {
+        PENDING,
+        AUTHORIZED,
+        COMPLETED,
+        FULFILL,
+        FAILED
     }
 
     public class AddressCreate
@@ -82,6 +94,6 @@ namespace PostFinanceCheckout.Model
     public class Transaction
     {
         public long? Id { get; set; }
-        public string State { get; set; }
+        public TransactionState? State { get; set; }
     }
 }
