@@ -199,7 +199,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
 
             List<PostFinanceCheckout.Model.LineItemCreate> lineItemlist = new List<PostFinanceCheckout.Model.LineItemCreate>();
             IList<OrderItem> orderItems = await _orderService.GetOrderItemsAsync(postProcessPaymentRequest.Order.Id, false);
-            var taxRates = _orderService.ParseTaxRates(postProcessPaymentRequest.Order, postProcessPaymentRequest.Order.TaxRates); decimal tax = 0; foreach (var tr in taxRates) { tax = tr.Key; break; }
+            var taxRates = _orderService.ParseTaxRates(postProcessPaymentRequest.Order, postProcessPaymentRequest.Order.TaxRates);
             foreach (var i in orderItems.ToList())
             {
                 Product product = await _productService.GetProductByIdAsync(i.ProductId);
@@ -210,10 +210,18 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
                 PostFinanceCheckout.Model.LineItemCreate lineItem = new PostFinanceCheckout.Model.LineItemCreate(i.PriceInclTax, name, quantity, PostFinanceCheckout.Model.LineItemType.PRODUCT, uniqueId);
                 lineItem.Sku = product.Sku;
                 lineItem.Taxes = new List<PostFinanceCheckout.Model.TaxCreate>();
+                //the order's tax rate (or none) nearest to the item's own
+                decimal tax = taxRates.Keys.Append(0).MinBy(rate => Math.Abs(rate - (i.PriceExclTax > 0 ? (i.PriceInclTax / i.PriceExclTax - 1) * 100 : 0)));
                 lineItem.Taxes.Add(new PostFinanceCheckout.Model.TaxCreate(tax, "MwSt"));
 
                 lineItemlist.Add(lineItem);
             }
+            //shipping, and what else sets the order total apart from its items (fees, discounts, gift cards)
+            if (postProcessPaymentRequest.Order.OrderShippingInclTax > 0)
+                lineItemlist.Add(new PostFinanceCheckout.Model.LineItemCreate(postProcessPaymentRequest.Order.OrderShippingInclTax, prefix + "Shipping", 1, PostFinanceCheckout.Model.LineItemType.SHIPPING, "shipping"));
+            decimal rest = postProcessPaymentRequest.Order.OrderTotal - lineItemlist.Sum(item => item.AmountIncludingTax ?? 0);
+            if (rest != 0)
+                lineItemlist.Add(new PostFinanceCheckout.Model.LineItemCreate(rest, prefix + (rest > 0 ? "Fees" : "Discount"), 1, rest > 0 ? PostFinanceCheckout.Model.LineItemType.FEE : PostFinanceCheckout.Model.LineItemType.DISCOUNT, "adjustment"));
 
             transactionCreate = new PostFinanceCheckout.Model.TransactionCreate(lineItemlist);
             transactionCreate.BillingAddress = billingAddress;

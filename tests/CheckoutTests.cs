@@ -29,7 +29,7 @@ public class CheckoutTests
 {
     private static readonly Dictionary<string, string> OrderForm = new()
     {
-        ["quantity1"] = "2", ["quantity2"] = "1", ["FirstName"] = "Anna", ["LastName"] = "Muster", ["Email"] = "shopper@example.com",
+        ["quantity1"] = "2", ["quantity2"] = "1", ["quantity3"] = "1", ["FirstName"] = "Anna", ["LastName"] = "Muster", ["Email"] = "shopper@example.com",
         ["City"] = "Bern", ["CountryId"] = "1", ["paymentmethod"] = "Payments.PostfinanceCheckout"
     };
 
@@ -100,6 +100,9 @@ public class CheckoutTests
 
         Assert.Matches("Swiss chocolate</td><td>CHOC-100</td><td>2</td><td>25.00</td><td>2.6</td>", page);
         Assert.Matches("Mountain cheese</td><td>CHEESE-200</td><td>1</td><td>24.90</td><td>2.6</td>", page);
+        Assert.Matches("Pocket knife</td><td>KNIFE-300</td><td>1</td><td>59.00</td><td>8.1</td>", page);
+        Assert.Matches("Shipping</td><td></td><td>1</td><td>7.00</td>", page);
+        Assert.Contains("Total: 115.90 CHF", page);
         Assert.Matches("Given name: [^<]*Anna</p>\\s*<p>Family name: [^<]*Muster</p>\\s*<p>Gender: FEMALE</p>\\s*<p>Country: CH</p>", page);
     }
 

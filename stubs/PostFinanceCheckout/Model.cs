@@ -9,7 +9,10 @@ namespace PostFinanceCheckout.Model
 
     public enum LineItemType
     {
-        PRODUCT
+        PRODUCT,
+        SHIPPING,
+        FEE,
+        DISCOUNT
     }
 
     /// <summary>
