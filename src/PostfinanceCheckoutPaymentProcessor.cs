@@ -173,7 +173,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             PostFinanceCheckout.Model.AddressCreate billingAddress = new PostFinanceCheckout.Model.AddressCreate();
             billingAddress.GivenName = prefix + orderAddress?.FirstName;
             billingAddress.FamilyName = prefix + orderAddress?.LastName;
-            Customer customer = await _customerService.GetCustomerByEmailAsync(orderAddress?.Email);
+            Customer customer = await _customerService.GetCustomerByIdAsync(postProcessPaymentRequest.Order.CustomerId);
             if (customer != null)
             {
                 string gender = customer.Gender;

@@ -238,7 +238,7 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
     private static string CalculateSha1(string text, Encoding enc)
     {
         var buffer = enc.GetBytes(text);
-        var cryptoTransformSHA1 =
+        using var cryptoTransformSHA1 =
         new System.Security.Cryptography.SHA1CryptoServiceProvider();
         string hash = BitConverter.ToString(cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");
 

@@ -91,6 +91,7 @@ namespace Nop.Services.Customers
     public interface ICustomerService
     {
         Task<Customer> GetCustomerByEmailAsync(string email);
+        Task<Customer> GetCustomerByIdAsync(int customerId);
     }
 
     public class CustomerService : ICustomerService
@@ -104,6 +105,8 @@ namespace Nop.Services.Customers
 
         public Task<Customer> GetCustomerByEmailAsync(string email) => Task.FromResult(string.IsNullOrEmpty(email) ? null :
             _customers.Table.FirstOrDefault(c => string.Equals(c.Email, email, StringComparison.OrdinalIgnoreCase)));
+
+        public Task<Customer> GetCustomerByIdAsync(int customerId) => Task.FromResult(_customers.GetById(customerId));
     }
 }
 
