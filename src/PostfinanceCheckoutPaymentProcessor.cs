@@ -169,7 +169,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             configuration = new PostFinanceCheckout.Client.Configuration(ApplicationUserID, AuthenticationKey);
             transactionService = new PostFinanceCheckout.Service.TransactionService(configuration);
 
-            Address orderAddress = await _addressService.GetAddressByIdAsync((int)postProcessPaymentRequest.Order.BillingAddressId);
+            Address orderAddress = await _addressService.GetAddressByIdAsync(postProcessPaymentRequest.Order.BillingAddressId);
             PostFinanceCheckout.Model.AddressCreate billingAddress = new PostFinanceCheckout.Model.AddressCreate();
             billingAddress.GivenName = prefix + orderAddress?.FirstName;
             billingAddress.FamilyName = prefix + orderAddress?.LastName;
@@ -187,10 +187,10 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
                 }
             }
 
-            int countryid = (int)(orderAddress?.CountryId ?? 0);
-            string TwoLetterIsoCode = "";
-            if (countryid > 0) TwoLetterIsoCode = (await _countryService.GetCountryByIdAsync(countryid))?.TwoLetterIsoCode;
-            billingAddress.Country = TwoLetterIsoCode;
+            int countryId = orderAddress?.CountryId ?? 0;
+            string twoLetterIsoCode = "";
+            if (countryId > 0) twoLetterIsoCode = (await _countryService.GetCountryByIdAsync(countryId))?.TwoLetterIsoCode;
+            billingAddress.Country = twoLetterIsoCode;
             billingAddress.City = prefix + orderAddress?.City;
             billingAddress.Postcode = prefix + orderAddress?.ZipPostalCode;
             billingAddress.OrganizationName = prefix + orderAddress?.Company;
@@ -200,18 +200,15 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             List<PostFinanceCheckout.Model.LineItemCreate> lineItemlist = new List<PostFinanceCheckout.Model.LineItemCreate>();
             IList<OrderItem> orderItems = await _orderService.GetOrderItemsAsync(postProcessPaymentRequest.Order.Id, false);
             var taxRates = _orderService.ParseTaxRates(postProcessPaymentRequest.Order, postProcessPaymentRequest.Order.TaxRates);
-            foreach (var i in orderItems.ToList())
+            foreach (var orderItem in orderItems)
             {
-                Product product = await _productService.GetProductByIdAsync(i.ProductId);
-                string name = prefix + product.Name;
-                string uniqueId = product.Id.ToString();
-                decimal quantity = i.Quantity;
+                Product product = await _productService.GetProductByIdAsync(orderItem.ProductId);
 
-                PostFinanceCheckout.Model.LineItemCreate lineItem = new PostFinanceCheckout.Model.LineItemCreate(i.PriceInclTax, name, quantity, PostFinanceCheckout.Model.LineItemType.PRODUCT, uniqueId);
+                PostFinanceCheckout.Model.LineItemCreate lineItem = new PostFinanceCheckout.Model.LineItemCreate(orderItem.PriceInclTax, prefix + product.Name, orderItem.Quantity, PostFinanceCheckout.Model.LineItemType.PRODUCT, product.Id.ToString());
                 lineItem.Sku = product.Sku;
                 lineItem.Taxes = new List<PostFinanceCheckout.Model.TaxCreate>();
                 //the order's tax rate (or none) nearest to the item's own
-                decimal tax = taxRates.Keys.Append(0).MinBy(rate => Math.Abs(rate - (i.PriceExclTax > 0 ? (i.PriceInclTax / i.PriceExclTax - 1) * 100 : 0)));
+                decimal tax = taxRates.Keys.Append(0).MinBy(rate => Math.Abs(rate - (orderItem.PriceExclTax > 0 ? (orderItem.PriceInclTax / orderItem.PriceExclTax - 1) * 100 : 0)));
                 lineItem.Taxes.Add(new PostFinanceCheckout.Model.TaxCreate(tax, "MwSt"));
 
                 lineItemlist.Add(lineItem);
@@ -232,8 +229,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             {
                 transactionCreate.CustomerId=prefix + "cutomer-" + customer.Id.ToString();
             }
-            string mr = CalculateSha1(postProcessPaymentRequest.Order.Id.ToString() + "renteno" + _PostfinanceCheckoutPaymentSettings.SpaceID.ToString() + _storeUrl, Encoding.Default);
-            transactionCreate.MerchantReference = mr;
+            transactionCreate.MerchantReference = CalculateSha1(postProcessPaymentRequest.Order.Id.ToString() + "renteno" + _PostfinanceCheckoutPaymentSettings.SpaceID.ToString() + _storeUrl, Encoding.Default);
             transactionCreate.InvoiceMerchantReference = prefix + "order-" + postProcessPaymentRequest.Order.Id.ToString();
             transactionCreate.SuccessUrl = _storeUrl + "/Plugins/PaymentPostfinanceCheckout/PostfinanceCheckoutReturn" + "?orderId=" + postProcessPaymentRequest.Order.Id.ToString()+ "&mr=" + transactionCreate.MerchantReference;
             transactionCreate.FailedUrl = _storeUrl + "/Plugins/PaymentPostfinanceCheckout/CancelOrder" + "?orderId=" + postProcessPaymentRequest.Order.Id.ToString();
@@ -248,8 +244,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
             if (Twint > 0) transactionCreate.AllowedPaymentMethodConfigurations.Add(Twint);
             if (Chinaunionpay > 0) transactionCreate.AllowedPaymentMethodConfigurations.Add(Chinaunionpay);
             if (Visa > 0) transactionCreate.AllowedPaymentMethodConfigurations.Add(Visa);
-            string systemLanguage = (await _workContext.GetWorkingLanguageAsync())?.LanguageCulture;
-            transactionCreate.Language = systemLanguage;
+            transactionCreate.Language = (await _workContext.GetWorkingLanguageAsync())?.LanguageCulture;
             transactionCreate.Currency = _PostfinanceCheckoutPaymentSettings.Currency;
 
             try
@@ -502,7 +497,7 @@ namespace Nop.Plugin.Payments.PostfinanceCheckout
         }
         #endregion
 
-        #region Properies
+        #region Properties
 
         /// <summary>
         /// Gets a value indicating whether capture is supported
