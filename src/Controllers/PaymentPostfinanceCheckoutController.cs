@@ -210,11 +210,11 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
     public async Task<IActionResult> PostfinanceCheckoutReturn(IFormCollection form)
     {
         int orderId = int.Parse(_webHelper.QueryString<string>("orderID"));
-        string MerchantReference = _webHelper.QueryString<string>("mr");
-        var storeScope = (await _storeContext.GetCurrentStoreAsync()).Id;
-        var settings = await _settingService.LoadSettingAsync<PostfinanceCheckoutPaymentSettings>(storeScope);
+        string merchantReference = _webHelper.QueryString<string>("mr");
+        var storeId = (await _storeContext.GetCurrentStoreAsync()).Id;
+        var settings = await _settingService.LoadSettingAsync<PostfinanceCheckoutPaymentSettings>(storeId);
 
-        if (CalculateSha1(orderId.ToString() + "renteno" + settings.SpaceID.ToString() + _storeUrl,System.Text.Encoding.Default) == MerchantReference)
+        if (CalculateSha1(orderId.ToString() + "renteno" + settings.SpaceID.ToString() + _storeUrl,Encoding.Default) == merchantReference)
         {
             var order = await _orderService.GetOrderByIdAsync(orderId);
             try
@@ -239,11 +239,8 @@ public class PaymentPostfinanceCheckoutController : BasePaymentController
     {
         var buffer = enc.GetBytes(text);
         using var cryptoTransformSHA1 =
-        new System.Security.Cryptography.SHA1CryptoServiceProvider();
-        string hash = BitConverter.ToString(cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");
-
-
-        return hash;
+        new SHA1CryptoServiceProvider();
+        return BitConverter.ToString(cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");
     }
     public async Task<ActionResult> CancelOrder()
     {
